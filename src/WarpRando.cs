@@ -234,11 +234,8 @@ namespace watcher_warp_rando
             List<string> list = new List<string>();
             foreach (string s in StandardWarpTargets)
             {
-                if (!list.Contains(s))
+                if (!list.Contains(s.ToLowerInvariant()))
                 {
-                    // The Contains check compares the raw name while the list holds lowercased
-                    // names, so a name that differs only in case can be added twice. Repeats
-                    // weight the roll the same way the weighting does.
                     list.Add(s.ToLowerInvariant());
                 }
             }
@@ -250,7 +247,7 @@ namespace watcher_warp_rando
                     {
                         // Outer rim rooms and the source room are skipped here, because outer rim
                         // has its own toggle further down.
-                        if (!(s.ToLowerInvariant().StartsWith("wora") || s == room.name.ToLowerInvariant() || list.Contains(s)))
+                        if (!(s.ToLowerInvariant().StartsWith("wora") || s.ToLowerInvariant() == room.name.ToLowerInvariant() || list.Contains(s.ToLowerInvariant())))
                         {
                             list.Add(s.ToLowerInvariant());
                         }
@@ -261,7 +258,7 @@ namespace watcher_warp_rando
                 List<string> rotList = GetAvailableBadWarpTargets(room);
                 foreach (string s in rotList)
                 {
-                    if (!list.Contains(s))
+                    if (!list.Contains(s.ToLowerInvariant()))
                     {
                         list.Add(s.ToLowerInvariant());
                     }
@@ -276,7 +273,7 @@ namespace watcher_warp_rando
                 {
                     foreach (string s in pair.Value)
                     {
-                        if (s.ToLowerInvariant().StartsWith("wora") && s != room.name.ToLowerInvariant() && !list.Contains(s))
+                        if (s.ToLowerInvariant().StartsWith("wora") && s.ToLowerInvariant() != room.name.ToLowerInvariant() && !list.Contains(s.ToLowerInvariant()))
                         {
                             list.Add(s.ToLowerInvariant());
                         }
