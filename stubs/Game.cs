@@ -202,6 +202,6 @@ namespace RWCustom
 
 namespace MoreSlugcats
 {
-    // Only imported by the mod.
-    static class MoreSlugcatsEnums { }
+    // The mod imports this namespace and calls nothing in it.
+    static class Placeholder { }
 }
