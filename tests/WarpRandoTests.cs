@@ -101,8 +101,9 @@ public class WarpRandoTests
         Options.RottedDestinationsPossible.Value = rotted;
         Options.OuterRimDestinationsPossible.Value = outerRim;
         Options.Weighting.Value = false;
-        int[] counts = Warps("WSKB_A01", 400).GroupBy(d => d.destRoom).OrderBy(g => g.Key).Select(g => g.Count()).ToArray();
-        Assert.Equal(rooms, string.Join(" ", Rooms("WSKB_A01", 400)));
+        List<IGrouping<string, WarpPoint.WarpPointData>> rolled = Warps("WSKB_A01", 400).GroupBy(d => d.destRoom).OrderBy(g => g.Key).ToList();
+        Assert.Equal(rooms, string.Join(" ", rolled.Select(g => g.Key)));
+        int[] counts = rolled.Select(g => g.Count()).ToArray();
         Assert.True(counts.Max() < 1.5 * counts.Min(), string.Join(" ", counts));
     }
 
@@ -119,11 +120,12 @@ public class WarpRandoTests
         UnityEngine.Random.InitState(42);
         UnityEngine.Random.State before = UnityEngine.Random.state;
         save.cycleNumber = 7;
-        Assert.Single(Enumerable.Range(0, 20).Select(i => Program.Warp(overWorld, "WSKB_A01").destRoom).Distinct());
+        IEnumerable<string> sameCycle() => Enumerable.Range(0, 20).Select(i => Program.Warp(overWorld, "WSKB_A01").destRoom).Distinct().ToList();
+        Assert.Single(sameCycle());
         Assert.Equal(before, UnityEngine.Random.state);
 
         Options.ConsistentSeed.Value = false;
-        Assert.True(Enumerable.Range(0, 20).Select(i => Program.Warp(overWorld, "WSKB_A01").destRoom).Distinct().Count() > 1);
+        Assert.True(sameCycle().Count() > 1);
         Assert.NotEqual(before, UnityEngine.Random.state);
     }
 
