@@ -120,12 +120,12 @@ public class WarpRandoTests
         UnityEngine.Random.InitState(42);
         UnityEngine.Random.State before = UnityEngine.Random.state;
         save.cycleNumber = 7;
-        IEnumerable<string> sameCycle() => Enumerable.Range(0, 20).Select(i => Program.Warp(overWorld, "WSKB_A01").destRoom).Distinct().ToList();
-        Assert.Single(sameCycle());
+        IEnumerable<string> RollsInOneCycle() => Enumerable.Range(0, 20).Select(i => Program.Warp(overWorld, "WSKB_A01").destRoom).Distinct().ToList();
+        Assert.Single(RollsInOneCycle());
         Assert.Equal(before, UnityEngine.Random.state);
 
         Options.ConsistentSeed.Value = false;
-        Assert.True(sameCycle().Count() > 1);
+        Assert.True(RollsInOneCycle().Count() > 1);
         Assert.NotEqual(before, UnityEngine.Random.state);
     }
 
