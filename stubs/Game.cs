@@ -29,12 +29,7 @@ public class RainWorld
                 {
                     if (o.type == PlacedObject.Type.DynamicWarpTarget)
                     {
-                        float level = float.Parse(o.arg);
-                        if (!levelDynamicWarpTargets.ContainsKey(level))
-                        {
-                            levelDynamicWarpTargets[level] = new List<string>();
-                        }
-                        levelDynamicWarpTargets[level].Add(room);
+                        AddTo(levelDynamicWarpTargets, float.Parse(o.arg), room);
                     }
                     else if (o.type == PlacedObject.Type.BadWarpTarget)
                     {
@@ -42,15 +37,20 @@ public class RainWorld
                     }
                     else if (o.type == PlacedObject.Type.SpinningTop)
                     {
-                        if (!regionSpinningTopRooms.ContainsKey(region))
-                        {
-                            regionSpinningTopRooms[region] = new List<string>();
-                        }
-                        regionSpinningTopRooms[region].Add(room + ":" + o.arg);
+                        AddTo(regionSpinningTopRooms, region, room + ":" + o.arg);
                     }
                 }
             }
         }
+    }
+
+    static void AddTo<K>(Dictionary<K, List<string>> index, K key, string entry)
+    {
+        if (!index.ContainsKey(key))
+        {
+            index[key] = new List<string>();
+        }
+        index[key].Add(entry);
     }
 
     // Runs once when mods are enabled; the mods hook it.
