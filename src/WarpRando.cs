@@ -303,7 +303,7 @@ namespace watcher_warp_rando
             {
                 if (room.world.game.GetStorySession.saveState.regionStates[i] != null)
                 {
-                    visitedRegions.Add((room.world.game.session as StoryGameSession).saveState.regionStates[i].regionName.ToLowerInvariant());
+                    visitedRegions.Add(room.world.game.GetStorySession.saveState.regionStates[i].regionName.ToLowerInvariant());
                 }
                 else if (room.world.game.GetStorySession.saveState.regionLoadStrings[i] != null)
                 {
