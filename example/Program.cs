@@ -1,4 +1,4 @@
-// The start: does the host's part on the stand-in world. It starts the game, creates and enables
+// Runs the mod, doing the host's part on the stand-in world. It starts the game, creates and enables
 // the plug-in as BepInEx and Unity do, runs OnModsInit, then takes its arguments in order:
 //   --options          open the mod's options screen as Remix does and print it
 //   KEY=VALUE          change the setting KEY as the menu does

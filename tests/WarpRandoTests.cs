@@ -1,4 +1,4 @@
-// The mod's jobs, run through the plug-in as the host joins it (the example's host part) on the
+// Tests of the mod, run through the plug-in as the host loads it (the example's host part) on the
 // stand-in world.
 using System.Collections.Generic;
 using System.Linq;
